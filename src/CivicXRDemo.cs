@@ -1236,7 +1236,7 @@ namespace Melredor.UnityXR
             // diameter is height * 0.06, clamped to 0.22..0.52 m.
             beacon.transform.position = new Vector3(bounds.center.x, height + 0.42f, bounds.center.z);
             beacon.transform.localScale = Vector3.one * Mathf.Clamp(height * 0.06f, 0.22f, 0.52f);
-            beacon.GetComponent<Renderer>().sharedMaterial = hot ? selectedMaterial : semanticCalmMaterial;
+            beacon.GetComponent<Renderer>().sharedMaterial = hot ? semanticHotMaterial : semanticCalmMaterial;
             spawned.Add(beacon);
         }
 
