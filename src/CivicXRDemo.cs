@@ -10,6 +10,7 @@ namespace Melredor.UnityXR
         private CivicFragment kharkiv;
         private CivicFragment guanajuato;
         private GameObject selected;
+        private Material selectedOriginalMaterial;
         private Material selectedMaterial;
         private Material roadMaterial;
         private Material sidewalkMaterial;
@@ -27,6 +28,7 @@ namespace Melredor.UnityXR
         private Material wildGrassMaterial;
         private Transform analystRig;
         private readonly List<GameObject> spawned = new List<GameObject>();
+        private readonly List<Material> buildingMaterials = new List<Material>();
         private readonly List<Vector2> minimapBuildings = new List<Vector2>();
         private readonly List<Vector2> minimapRoads = new List<Vector2>();
         private string mode = "Street";
@@ -121,7 +123,7 @@ namespace Melredor.UnityXR
             };
             // Smoothness is set as the inverse of the roughness argument, so roughness 0.98
             // becomes smoothness 0.02.
-            material.SetFloat("_Smoothness", Mathf.Clamp01(1.0f - roughness));
+            material.SetFloat("_Glossiness", Mathf.Clamp01(1.0f - roughness));
             material.SetFloat("_Metallic", metallic);
             return material;
         }
@@ -585,6 +587,16 @@ namespace Melredor.UnityXR
             }
 
             spawned.Clear();
+            // Building and facade materials are made per building, each with its own texture and
+            // normal map, so they go with the scene.
+            foreach (Material material in buildingMaterials)
+            {
+                Destroy(material.mainTexture);
+                Destroy(material.GetTexture("_BumpMap"));
+                Destroy(material);
+            }
+
+            buildingMaterials.Clear();
             minimapBuildings.Clear();
             minimapRoads.Clear();
             selected = null;
@@ -651,6 +663,8 @@ namespace Melredor.UnityXR
                 building.transform.position = offset + new Vector3(c.x * scale, height * 0.5f, c.y * scale);
                 building.transform.localScale = new Vector3(width, height, depth);
                 building.GetComponent<Renderer>().sharedMaterial = CreateBuildingMaterial(fragment.City, i, width, depth, height);
+                buildingMaterials.Add(building.GetComponent<Renderer>().sharedMaterial);
+                buildingMaterials.Add(secondaryMaterial);
                 CivicSelectable selectable = building.AddComponent<CivicSelectable>();
                 selectable.Metadata = fragment.Label + " / building " + i + " / " + family;
                 spawned.Add(building);
@@ -1262,9 +1276,15 @@ namespace Melredor.UnityXR
                 return;
             }
 
+            if (selected != null)
+            {
+                selected.GetComponent<Renderer>().sharedMaterial = selectedOriginalMaterial;
+            }
+
             // selectable is looked up on the hit collider's object, so only the building cube
             // itself is selectable.
             selected = selectable.gameObject;
+            selectedOriginalMaterial = selected.GetComponent<Renderer>().sharedMaterial;
             selected.GetComponent<Renderer>().sharedMaterial = selectedMaterial;
         }
 

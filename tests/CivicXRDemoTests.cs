@@ -22,6 +22,8 @@ namespace Melredor.UnityXR.Tests
         public void StartBuildsTheKharkivStreet()
         {
             Assert.Single(Named("Kharkiv / Constitution Square base"));
+            // The Standard shader reads smoothness from _Glossiness; the ground's roughness is 0.97.
+            Assert.Equal(0.03f, Named("Kharkiv / Constitution Square base")[0].GetComponent<Renderer>().sharedMaterial.floats["_Glossiness"], 3);
             List<GameObject> buildings = Buildings();
             Assert.Equal(12, buildings.Count);
             GameObject first = buildings[0];
@@ -46,7 +48,13 @@ namespace Melredor.UnityXR.Tests
         [Fact]
         public void NumberKeysRebuildTheScene()
         {
+            Material material = Buildings()[0].GetComponent<Renderer>().sharedMaterial;
+            Texture texture = material.mainTexture;
+            Texture normal = material.GetTexture("_BumpMap");
             Press(KeyCode.Alpha2);
+            // The old buildings' own materials and textures go; the shared ground stays.
+            Assert.True(material == null && texture == null && normal == null);
+            Assert.False(Named("Kharkiv / Constitution Square base").Single().GetComponent<Renderer>().sharedMaterial == null);
             Assert.Equal(23, Buildings().Count);
             Assert.Equal(-235f, Named("Kharkiv / Constitution Square base").Single().transform.position.x);
             Assert.Equal(235f, Named("Guanajuato / Centro base").Single().transform.position.x);
@@ -99,11 +107,17 @@ namespace Melredor.UnityXR.Tests
             Assert.Equal(before, Texts());
             Assert.DoesNotContain(Buildings(), b => b.GetComponent<Renderer>().sharedMaterial.color.Equals(Selection));
 
-            Click(640f, 360f);
             GameObject first = Buildings()[0];
+            Material original = first.GetComponent<Renderer>().sharedMaterial;
+            Click(640f, 360f);
             Assert.Equal(Selection, first.GetComponent<Renderer>().sharedMaterial.color);
             Assert.Contains(first.GetComponent<CivicSelectable>().Metadata, Texts());
             Assert.StartsWith("Kharkiv / Constitution Square / building 0 / ", Texts()[7]);
+
+            // Picking another building gives the first its own material back.
+            Click(100f, 400f);
+            Assert.Same(original, first.GetComponent<Renderer>().sharedMaterial);
+            Assert.Equal(Selection, Buildings()[1].GetComponent<Renderer>().sharedMaterial.color);
         }
 
         [Fact]

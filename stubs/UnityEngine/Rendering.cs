@@ -102,6 +102,11 @@ namespace UnityEngine
             textures[name] = value;
         }
 
+        public Texture GetTexture(string name)
+        {
+            return textures.TryGetValue(name, out Texture value) ? value : null;
+        }
+
         public void SetTextureScale(string name, Vector2 value)
         {
             textureScales[name] = value;
