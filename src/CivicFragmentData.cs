@@ -87,7 +87,7 @@ namespace Melredor.UnityXR
                     foreach (var pair in ring)
                     {
                         // GeoJSON stores [lon, lat], so the pair is swapped before projecting.
-                        points.Add(MercatorDelta(pair[1].Value<float>(), pair[0].Value<float>(), center));
+                        points.Add(EquirectangularDelta(pair[1].Value<float>(), pair[0].Value<float>(), center));
                     }
                     AddIfInside(fragment.Buildings, points);
                 }
@@ -109,7 +109,7 @@ namespace Melredor.UnityXR
                 var points = new List<Vector2>();
                 foreach (var pair in geometry)
                 {
-                    points.Add(MercatorDelta(pair["lat"].Value<float>(), pair["lon"].Value<float>(), centerLatLon));
+                    points.Add(EquirectangularDelta(pair["lat"].Value<float>(), pair["lon"].Value<float>(), centerLatLon));
                 }
                 // A road is kept whole if any vertex lies within the radius, so lines may run well
                 // past it; single-point ways are dropped.
@@ -124,7 +124,7 @@ namespace Melredor.UnityXR
         /// longitude scaled by cos(latitude). At 49.99° that gives about 71560 m per degree of
         /// longitude. Y is negated so north maps to negative Y.
         /// </summary>
-        static Vector2 MercatorDelta(float lat, float lon, Vector2 centerLatLon)
+        static Vector2 EquirectangularDelta(float lat, float lon, Vector2 centerLatLon)
         {
             var lonScale = Mathf.Cos(centerLatLon.x * Mathf.Deg2Rad) * 111320f;
             return new Vector2((lon - centerLatLon.y) * lonScale, -(lat - centerLatLon.x) * 111320f);
